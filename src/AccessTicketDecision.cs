@@ -23,7 +23,7 @@ public enum LicenseKind
     Year = 2,
     Perpetual = 3,
     ExtendedTrial = 4,
-    Site = 5,
+    SitePerpetual = 5,
     SiteYear = 6,
     GeneralQuestion = 7,
     TenPack = 8
