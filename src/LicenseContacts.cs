@@ -1,5 +1,3 @@
-using System.Text.Json.Serialization;
-
 namespace DALRIRIO.Licensing;
 
 public static class LicenseContacts
