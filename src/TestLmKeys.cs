@@ -20,7 +20,7 @@ public static class TestLmKeys
     /// True only for an exact, case-sensitive "TEST" match.
     /// </summary>
     public static bool TargetingTestManager =>
-        string.Equals(LicenseContacts.SelectedEnvironment, "TEST", StringComparison.Ordinal);
+        string.Equals(LicenseContacts.SelectedEnvironment, LicenseContacts.TestEnvironment, StringComparison.Ordinal);
 
     public static string ReadAppKey()
     {
