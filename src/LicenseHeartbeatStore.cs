@@ -66,6 +66,6 @@ public static class LicenseHeartbeatStore
     /// </summary>
     private static string GetPath() =>
         Path.Combine(
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuameNix", "RetirementPlanner"),
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "QuameNix", "RetirementPlanner",
             "license-heartbeat.bin");
 }
